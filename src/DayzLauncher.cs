@@ -3,6 +3,70 @@ namespace SyteNor;
 
 public class LauncherException : Exception { public LauncherException(string msg) : base(msg) { } }
 
+/// <summary>
+/// Links a server's mods into the game folder and starts the game.
+/// </summary>
+public static class GameLauncher
+{
+    /// <summary>
+    /// Makes each mod folder reachable from the game folder as the directory link @&lt;id&gt;,
+    /// replacing a stale link: a junction on Windows, which needs no admin right, a symbolic link
+    /// elsewhere.
+    /// </summary>
+    public static void LinkMods(string dayzDir, List<(string id, string folder)> mods)
+    {
+        foreach (var (id, folder) in mods)
+        {
+            var link = System.IO.Path.Combine(dayzDir, "@" + id);
+            RemoveLink(link);
+            if (System.IO.Directory.Exists(link)) continue; // a real folder of the user's: left as it is
+            if (!OperatingSystem.IsWindows()) { System.IO.Directory.CreateSymbolicLink(link, folder); continue; }
+            using var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("cmd.exe")
+            {
+                ArgumentList = { "/c", "mklink", "/J", link, folder },
+                CreateNoWindow = true,
+                UseShellExecute = false,
+            })!;
+            p.WaitForExit();
+            if (p.ExitCode != 0) throw new LauncherException("Não consegui ligar o mod " + id + " na pasta do DayZ.");
+        }
+    }
+
+    /// <summary>
+    /// Removes the @&lt;id&gt; link, or every such link when id is null; the linked folders stay as
+    /// they are.
+    /// </summary>
+    public static void RemoveLinks(string? dayzDir, string? id)
+    {
+        if (dayzDir == null || !System.IO.Directory.Exists(dayzDir)) return;
+        if (id != null) RemoveLink(System.IO.Path.Combine(dayzDir, "@" + id));
+        else foreach (var link in System.IO.Directory.EnumerateFileSystemEntries(dayzDir, "@*")) RemoveLink(link);
+    }
+
+    static void RemoveLink(string link)
+    {
+        var d = new System.IO.DirectoryInfo(link);
+        if (d.LinkTarget != null) d.Delete();
+    }
+
+    /// <summary>
+    /// Starts DayZ_BE.exe (BattlEye) or, in the "nobe" mode, DayZ_x64.exe, joining the server with
+    /// the player's name, the password and the linked mods, then the extra parameters as typed.
+    /// </summary>
+    public static void Start(string dayzDir, ServerInfo server, List<string> modIds, string? password)
+    {
+        var s = Settings.Current;
+        var exe = System.IO.Path.Combine(dayzDir, s.LaunchMode == "nobe" ? "DayZ_x64.exe" : "DayZ_BE.exe");
+        if (!System.IO.File.Exists(exe)) throw new LauncherException("Não achei o " + System.IO.Path.GetFileName(exe) + " na pasta do DayZ.");
+        var args = new List<string> { "-connect=" + server.Ip, "-port=" + server.GamePort, "-name=" + s.PlayerName };
+        if (!string.IsNullOrEmpty(password)) args.Add("-password=" + password);
+        if (modIds.Count > 0) args.Add("-mod=" + string.Join(";", modIds.Select(m => "@" + m)));
+        var line = string.Join(" ", args.Select(a => a.Contains(' ') ? "\"" + a + "\"" : a));
+        if (!string.IsNullOrWhiteSpace(s.ExtraParams)) line += " " + s.ExtraParams;
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(exe, line) { WorkingDirectory = dayzDir, UseShellExecute = false })?.Dispose();
+    }
+}
+
 // cores/helpers compartilhados
 public static class Ui
 {

@@ -569,6 +569,18 @@ public partial class MainWindow : Window, IComponentConnector, IStyleConnector
 		}
 	}
 
+	/// <summary>
+	/// The first T above d in the visual tree, or null.
+	/// </summary>
+	private static T? FindParent<T>(DependencyObject? d) where T : DependencyObject
+	{
+		while (d != null && d is not T)
+		{
+			d = VisualTreeHelper.GetParent(d);
+		}
+		return d as T;
+	}
+
 	private string ModName(string id)
 	{
 		if (!_mods.TryGetValue(id, out ModInfo value) || string.IsNullOrWhiteSpace(value.Name))
@@ -1516,7 +1528,7 @@ public partial class MainWindow : Window, IComponentConnector, IStyleConnector
 			{
 				OvText.Text = t;
 				OvBar.Value = p;
-			}, _playCts.Token, checkUpdates: true);
+			}, _playCts.Token, forceCheck: true);
 			HideOverlay();
 			ShowToast("Todos os " + mods.Count + " mods estão atualizados.");
 		}
