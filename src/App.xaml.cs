@@ -9,7 +9,7 @@ namespace SyteNor;
 /// </summary>
 public partial class App : Application
 {
-    const string InstanceName = "SyteNor.ZalviLioLauncher";
+    const string InstanceName = "SyteNor.Launcher";
     static Mutex? _mutex;
     static CancellationTokenSource? _pipeCts;
 
