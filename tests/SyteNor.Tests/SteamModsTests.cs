@@ -30,6 +30,12 @@ public class SteamModsTests
         Assert.Equal(("Mods prontos!", 1.0), reports.Last());
         Assert.Equal(Path.Combine(g.WorkshopDir, "1002"), SteamMods.InstallFolder("1002"));
         Assert.Equal("b", File.ReadAllText(Path.Combine(g.WorkshopDir, "1002", "b.pbo")));
+
+        // checking for updates asks Steam for every mod first
+        reports.Clear();
+        await SteamMods.EnsureDownloaded(new List<ModRef> { new("1001", "A"), new("1002", "B") },
+                                         (t, p) => reports.Add((t, p)), CancellationToken.None, forceCheck: true);
+        Assert.Equal(new[] { ("Pedindo para a Steam conferir 2 mods...", 0.0), ("Mods prontos!", 1.0) }, reports);
         SteamMods.Shutdown();
     }
 
