@@ -1305,6 +1305,7 @@ public partial class MainWindow : Window, IComponentConnector, IStyleConnector
 			return;
 		}
 		string dayzDir = Paths.DayzDir();
+		int failed = 0;
 		foreach (MyModRow mod in mods)
 		{
 			try
@@ -1314,12 +1315,13 @@ public partial class MainWindow : Window, IComponentConnector, IStyleConnector
 			}
 			catch
 			{
+				failed++;
 			}
 		}
 		await Task.Delay(1500);
 		SteamMods.Shutdown();
 		UpdateSteamBadge();
-		ShowToast((mods.Count == 1) ? "Mod removido. A Steam apaga os arquivos em instantes." : (mods.Count + " mods removidos. A Steam apaga os arquivos em instantes."));
+		ShowToast((failed > 0) ? (failed + " de " + mods.Count + " mods não puderam ser removidos.") : (mods.Count == 1) ? "Mod removido. A Steam apaga os arquivos em instantes." : (mods.Count + " mods removidos. A Steam apaga os arquivos em instantes."));
 		await Task.Delay(2500);
 		await LoadMyMods();
 	}
